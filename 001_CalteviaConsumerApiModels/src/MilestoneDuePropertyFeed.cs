@@ -1,0 +1,36 @@
+namespace Caltevia.ConsumerApi.Models
+{
+    using Newtonsoft.Json;
+    using System;
+    using System.Globalization;
+    /// <summary>
+    /// Also used for the overdue list in PropertyFeed.
+    /// </summary>
+    public class MilestoneDuePropertyFeed : CommonFeed
+    {
+        [JsonProperty("Description")]
+        public string Description { set; get; }
+        [JsonProperty("HelpText")]
+        public string HelpText { get; set; }
+        [JsonProperty("DueDate")]
+        public DateTimeOffset? DueDate { set; get; }
+        /// <summary>
+        /// The JSON key is "StatusDescription", while the property has a different name.
+        /// </summary>
+        [JsonProperty("StatusDescription")]
+        public string TitleStatusDescription { get; set; }
+        [JsonProperty("ClientTypeDescription")]
+        public string ClientTypeDescription { set; get; }
+        public string DueDateDisplayString {
+            get {
+                // The same conversion as the completed feed: the offset is dropped, and null
+                // becomes DateTime.MinValue.
+                var localDateTime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(this.DueDate.HasValue ? this.DueDate.Value.DateTime : default(DateTime?)), TimeZoneInfo.Local);
+                var displayString = localDateTime.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+                // ToString with this format never returns empty, so the "Due: " prefix is always
+                // added.
+                return !string.IsNullOrEmpty(displayString) ? "Due: " + displayString : displayString;
+            }
+        }
+    }
+}
