@@ -23,5 +23,7 @@ namespace Caltevia.ConsumerApi.Models
         MilestoneStageCompletePropertyFeed = 5,
         MilestoneDuePropertyFeed = 6,
         MilestoneOverduePropertyFeed = 7,
+        ContactCare = 8,
+        ContactCareDormant = 9,
     }
 }

@@ -72,7 +72,7 @@ namespace Caltevia.ViewModels
                 // just without a graphic.
                 var propertySVG = string.Empty;
                 var MileStoneProgressionIndicatorResult = await DataStore.GetMilestoneProgressionIndicator();
-                if (MileStoneProgressionIndicatorResult?.Result != null && MileStoneProgressionIndicatorResult.StatusCode == 200)
+                if (MileStoneProgressionIndicatorResult?.Result != null && MileStoneProgressionIndicatorResult.StatusCode == HttpStatusCode.OK)
                 {
                     // Find returns null when no indicator matches projectId; the access to Svg
                     // then throws and the reload ends without raising the event.
@@ -82,7 +82,7 @@ namespace Caltevia.ViewModels
 
                 var webResult = await DataStore.GetConsumerProperties();
 
-                if (webResult?.Result != null && webResult.StatusCode == 200)
+                if (webResult?.Result != null && webResult.StatusCode == HttpStatusCode.OK)
                 {
                     var property = webResult.Result.Find(p => p.ProjectId.Equals(projectId));
                     this.UpdatedProperty = property;
@@ -162,7 +162,7 @@ namespace Caltevia.ViewModels
                 {
                     var webResult = await this.DataStore.GetUnreadMessageCount(this.projectId);
 
-                    if (webResult?.Result != null && webResult.StatusCode == 200)
+                    if (webResult?.Result != null && webResult.StatusCode == HttpStatusCode.OK)
                     {
                         this.UpdatedUnreadMessage = webResult.Result;
                         // The event fires before the value is cached, so handlers see the new
@@ -181,7 +181,7 @@ namespace Caltevia.ViewModels
                 {
                     var webResult = await this.DataStore.GetUnreadPropertyFeedMessageCount(this.projectId);
 
-                    if (webResult?.Result != null && webResult.StatusCode == 200)
+                    if (webResult?.Result != null && webResult.StatusCode == HttpStatusCode.OK)
                     {
                         this.UpdatedUnreadPropertyFeedMessageCount = webResult.Result;
                         this.LoadPropertyFeedMessageCountCompleted?.Invoke(this, new ItemLoadCompleteEventArgs(UpdatedUnreadPropertyFeedMessageCount.Count, webResult.StatusCode));
@@ -198,7 +198,7 @@ namespace Caltevia.ViewModels
                 {
                     var webResult = await this.DataStore.GetUnreadNotificationCount();
 
-                    if (webResult?.Result != null && webResult.StatusCode == 200)
+                    if (webResult?.Result != null && webResult.StatusCode == HttpStatusCode.OK)
                     {
                         this.UpdatedUnreadNotificationCount = webResult.Result;
                         this.LoadUnreadNotificationCountCompleted?.Invoke(this, new ItemLoadCompleteEventArgs(UpdatedUnreadNotificationCount.Count, webResult.StatusCode));
@@ -215,7 +215,7 @@ namespace Caltevia.ViewModels
                 {
                     var webResult = await this.DataStore.GetPendingTaskCount(this.projectId);
 
-                    if (webResult?.Result != null && webResult.StatusCode == 200)
+                    if (webResult?.Result != null && webResult.StatusCode == HttpStatusCode.OK)
                     {
                         this.UpdatedPendingTaskCount = webResult.Result;
                         this.LoadTaskCountCompleted?.Invoke(this, new ItemLoadCompleteEventArgs(UpdatedPendingTaskCount.Count,webResult.StatusCode));

@@ -123,7 +123,7 @@ namespace Caltevia.ViewModels
 
             // Within a day, entries are shown newest first whatever their kind. The stable sort
             // keeps the order they were added in above only for entries with equal timestamps.
-            _item.ItemList = _item.ItemList.OrderByDescending(x => Convert.ToDateTime(x.FeedItem.EntryDate)).ToList();
+            _item.ItemList = _item.ItemList.OrderByDescending(x => Convert.ToDateTime(((CommonFeed)x.FeedItem).EntryDate)).ToList();
             return _item;
         }
         /// <summary>

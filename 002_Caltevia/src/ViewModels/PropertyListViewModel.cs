@@ -10,6 +10,7 @@ using Caltevia.ConsumerApi.Models;
 using Caltevia.Helpers;
 using Plugin.Connectivity;
 using System.Net;
+using System.Reactive.Linq;
 
 namespace Caltevia.ViewModels
 {

@@ -180,11 +180,11 @@ namespace Caltevia.ViewModels
                         // other than Pending or Completed are dropped.
                         if (task.CanView && task.CanEdit)
                         {
-                            if (task.MilestoneStatusId == (int)TaskStatus.Pending)
+                            if (task.MilestoneStatusId == (int)MilestoneStatusId.Pending)
                             {
                                 PendingTasks.Add(task);
                             }
-                            else if (task.MilestoneStatusId == (int)TaskStatus.Completed)
+                            else if (task.MilestoneStatusId == (int)MilestoneStatusId.Completed)
                             {
                                 CompletedTasks.Add(task);
                             }
