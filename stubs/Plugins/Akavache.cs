@@ -35,7 +35,7 @@ namespace Akavache
         {
             get
             {
-                var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ApplicationName, "UserAccount");
+                var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), ApplicationName, "UserAccount");
                 if (userAccount == null || ((FileBlobCache)userAccount).Folder != folder)
                 {
                     userAccount = new FileBlobCache(folder);

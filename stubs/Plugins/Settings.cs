@@ -28,7 +28,7 @@ namespace Plugin.Settings
     {
         readonly object gate = new object();
 
-        static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "settings.json");
+        static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "settings.json");
 
         Dictionary<string, string> Load()
         {
