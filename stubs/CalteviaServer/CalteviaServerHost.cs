@@ -9,8 +9,10 @@ using System.Text;
 using Caltevia.ConsumerApi;
 using Caltevia.ConsumerApi.Models;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.WebUtilities;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 
@@ -38,15 +40,17 @@ namespace CalteviaServer
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
             var lifetime = int.Parse(builder.Configuration["token-lifetime"] ?? Environment.GetEnvironmentVariable("CALTEVIA_TOKEN_LIFETIME") ?? "3600");
 
+            var signIn = new SignInService(settings, lifetime);
+            var api = new ConsumerApi(signIn, Path.Combine(AppContext.BaseDirectory, "CalteviaData.json"));
+            builder.Services.AddSingleton(api);
             var app = builder.Build();
             app.Use(async (context, next) =>
             {
                 await next();
                 Console.WriteLine($"{context.Request.Method} {context.Request.Path} {context.Response.StatusCode}");
             });
-            var signIn = new SignInService(settings, lifetime);
             signIn.Map(app);
-            new ConsumerApi(signIn, Path.Combine(AppContext.BaseDirectory, "CalteviaData.json")).Map(app);
+            api.Map(app);
             Console.WriteLine($"Caltevia server stand-in on {settings.Authority}, access tokens live {lifetime} s");
             return app;
         }
@@ -76,9 +80,13 @@ namespace CalteviaServer
         }
 
         /// <summary>
-        /// The one consumer that the sign-in service signs in; set from the data file.
+        /// The one consumer that the sign-in service signs in, set from the data file.
         /// </summary>
         public string Subject { get; set; }
+
+        public string Name { get; set; }
+
+        public string Email { get; set; }
 
         /// <summary>
         /// The subject of a live access token, or null.
@@ -152,11 +160,11 @@ namespace CalteviaServer
                 }));
             });
 
-            app.MapPost("/connect/token", async (HttpContext context) =>
+            app.MapPost("/connect/token", async (HttpRequest request) =>
             {
-                var form = await context.Request.ReadFormAsync();
+                var form = await request.ReadFormAsync();
                 string clientId = form["client_id"], secret = form["client_secret"];
-                var basic = context.Request.Headers.Authorization.ToString();
+                var basic = request.Headers.Authorization.ToString();
                 if (basic.StartsWith("Basic "))
                 {
                     var pair = Encoding.UTF8.GetString(Convert.FromBase64String(basic.Substring(6))).Split(':', 2);
@@ -223,10 +231,6 @@ namespace CalteviaServer
             app.MapGet(PathOf(settings.ChangePasswordUrl), (HttpContext context) => AccountPage(context, "changepassword"));
             app.MapGet(PathOf(settings.ChangeEmailUrl), (HttpContext context) => AccountPage(context, "changeemail"));
         }
-
-        public string Name { get; set; }
-
-        public string Email { get; set; }
 
         /// <summary>
         /// Changing the password or email needs a live access token; the outcome goes back on the
