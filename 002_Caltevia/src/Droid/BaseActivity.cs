@@ -17,7 +17,7 @@ using Caltevia.Droid.Fragments;
 using Caltevia.Droid.Helpers;
 using Caltevia.Droid.Interfaces;
 using Akavache;
-using Caltevia.Helpers.Appsettings;
+using static Caltevia.Helpers.Appsettings;
 using Toolbar = Android.Support.V7.Widget.Toolbar;
 
 #endregion

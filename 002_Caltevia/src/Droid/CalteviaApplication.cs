@@ -288,7 +288,7 @@ namespace Caltevia.Droid
             RegisterActivityLifecycleCallbacks(this);
 
             #region Initialize Caltevia
-            Caltevia.Droid.App.Initialize();
+            Caltevia.App.Initialize();
             #endregion
 
             #region Register Akavache instance

@@ -84,7 +84,7 @@ namespace Caltevia.Droid
             SetToolbarRightIcon(null);
 
             // Overloading because we want only the text button to respond
-            Toolbar.FindViewById<TextView>(Resource.Id.toolbar_right_button).Click += async delegate
+            Toolbar.FindViewById<TextView>(Resource.Id.toolbarRightText).Click += async delegate
             {
                 DismissErrorBar();
                 // Check if there is internet connection, if not then show error message and return

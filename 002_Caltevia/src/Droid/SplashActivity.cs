@@ -21,7 +21,7 @@ using Microsoft.AppCenter.Crashes;
 using Caltevia.Droid.Helpers;
 using Caltevia.DataObjects;
 using Caltevia.Helpers;
-using Caltevia.Helpers.Appsettings;
+using static Caltevia.Helpers.Appsettings;
 using Akavache;
 using Exception = System.Exception;
 using Result = Android.App.Result;

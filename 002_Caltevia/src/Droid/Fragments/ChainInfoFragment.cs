@@ -74,7 +74,7 @@ namespace Caltevia.Droid.Fragments
             // OnDestroyView to avoid stacking handlers across view recreations.
             if (activity != null)
             {
-                ImageView toolBarIcon = activity.Toolbar.FindViewById<ImageView>(Resource.Id.imageViewToolbarIcon);
+                ImageView toolBarIcon = activity.Toolbar.FindViewById<ImageView>(Resource.Id.toolbarRightIcon);
                 toolBarIcon.Click += ToolbarIcon_Click;
             }
 
@@ -101,7 +101,7 @@ namespace Caltevia.Droid.Fragments
 
             if (activity != null)
             {
-                ImageView toolBarIcon = activity.Toolbar.FindViewById<ImageView>(Resource.Id.imageViewToolbarIcon);
+                ImageView toolBarIcon = activity.Toolbar.FindViewById<ImageView>(Resource.Id.toolbarRightIcon);
                 toolBarIcon.Click -= ToolbarIcon_Click;
             }
 

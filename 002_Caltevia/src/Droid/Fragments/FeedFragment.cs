@@ -211,7 +211,7 @@ namespace Caltevia.Droid.Fragments
                 // group so the message tab can open it.
                 switch (propertyFeedItem.Type)
                 {
-                    case PropertyFeedItemType.MessageCount:
+                    case PropertyFeedItemType.ChatMessageCountPropertyFeed:
                         ChatMessageCountPropertyFeed messageCount = (ChatMessageCountPropertyFeed) propertyFeedItem.FeedItem;
 
                         Settings.MessageGroupId = messageCount.ChatGroupId;
@@ -345,7 +345,7 @@ namespace Caltevia.Droid.Fragments
 
             //Change fragment here, We can't use child fragment because already created tab fragment locations are different.
             //So we are replacing it instead of adding.
-            FragmentManager.BeginTransaction().Replace(Resource.Id.content_frame, fragment).Commit();
+            FragmentManager.BeginTransaction().Replace(Resource.Id.container, fragment).Commit();
         }
     }
 }

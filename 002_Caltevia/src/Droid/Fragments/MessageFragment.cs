@@ -130,7 +130,7 @@ namespace Caltevia.Droid.Fragments
 
             if (activity != null)
             {
-                ImageView toolBarIcon = activity.Toolbar.FindViewById<ImageView>(Resource.Id.imageViewToolbarIcon);
+                ImageView toolBarIcon = activity.Toolbar.FindViewById<ImageView>(Resource.Id.toolbarRightIcon);
                 toolBarIcon.Click += ToolbarIcon_Click;
             }
 
@@ -177,7 +177,7 @@ namespace Caltevia.Droid.Fragments
 
             if (activity != null)
             {
-                ImageView toolBarIcon = activity.Toolbar.FindViewById<ImageView>(Resource.Id.imageViewToolbarIcon);
+                ImageView toolBarIcon = activity.Toolbar.FindViewById<ImageView>(Resource.Id.toolbarRightIcon);
                 toolBarIcon.Click -= ToolbarIcon_Click;
             }
 

@@ -244,7 +244,7 @@ namespace Caltevia.Droid.Fragments
             EducationFragment fragment = EducationFragment.NewInstance(Resources.GetString(Resource.String.option_education));
 
             FragmentManager.BeginTransaction()
-                .Replace(Resource.Id.frameContainerLayout, fragment)
+                .Replace(Resource.Id.container, fragment)
                 .Commit();
         }
     }

@@ -6,7 +6,7 @@ using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
 using Caltevia.Droid.Interfaces;
-using BaseActivity = Caltevia.Droid.Activities.BaseActivity;
+using BaseActivity = Caltevia.Droid.BaseActivity;
 
 namespace Caltevia.Droid.Fragments
 {

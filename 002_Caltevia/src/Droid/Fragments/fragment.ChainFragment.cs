@@ -56,7 +56,7 @@ namespace Caltevia.Droid.Fragments
             {
                 // The toolbar belongs to the activity and outlives this view, so the handler is
                 // removed in OnDestroyView to avoid stacking handlers.
-                activity.Toolbar.FindViewById(Resource.Id.toolbarIcon0).Click += ToolbarIcon_Click;
+                activity.Toolbar.FindViewById(Resource.Id.toolbarRightIcon).Click += ToolbarIcon_Click;
             }
 
             if (ViewModel == null)
@@ -86,7 +86,7 @@ namespace Caltevia.Droid.Fragments
             DismissProgressDialog();
             if (activity != null)
             {
-                activity.Toolbar.FindViewById(Resource.Id.toolbarIcon0).Click -= ToolbarIcon_Click;
+                activity.Toolbar.FindViewById(Resource.Id.toolbarRightIcon).Click -= ToolbarIcon_Click;
             }
             base.OnDestroyView();
         }
@@ -183,7 +183,7 @@ namespace Caltevia.Droid.Fragments
         private void OpenChainInfoPage()
         {
             var fragment = ChainInfoFragment.NewInstance(Resources.GetString(Resource.String.propertyChainInfo));
-            FragmentManager.BeginTransaction().Replace(Resource.Id.mainContainer, fragment).AddToBackStack(null).Commit();
+            FragmentManager.BeginTransaction().Replace(Resource.Id.container, fragment).AddToBackStack(null).Commit();
         }
     }
 }

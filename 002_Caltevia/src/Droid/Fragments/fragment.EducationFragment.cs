@@ -11,7 +11,7 @@ using Caltevia.Droid.Adapters;
 using Caltevia.Droid.Helpers;
 using Caltevia.Droid.Interfaces;
 using Caltevia.ViewModels;
-using BaseActivity = Caltevia.Droid.Activities.BaseActivity;
+using BaseActivity = Caltevia.Droid.BaseActivity;
 
 namespace Caltevia.Droid.Fragments
 {
@@ -196,7 +196,7 @@ namespace Caltevia.Droid.Fragments
         private void OpenEducationDetailView(EducationSection educationSection)
         {
             var fragment = EducationDetailFragment.NewInstance(Resources.GetString(Resource.String.pageTitleEducationDetail), educationSection.RelatedPageId);
-            FragmentManager.BeginTransaction().Replace(Resource.Id.mainContainer, fragment).AddToBackStack(null).Commit();
+            FragmentManager.BeginTransaction().Replace(Resource.Id.container, fragment).AddToBackStack(null).Commit();
         }
     }
 }

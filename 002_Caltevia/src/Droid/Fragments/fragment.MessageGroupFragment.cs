@@ -207,7 +207,7 @@ namespace Caltevia.Droid.Fragments
             // The group is passed to the chat screen as JSON in its arguments.
             var chatGroupJsonData = JsonConvert.SerializeObject(chatGroup);
             var fragment = MessageFragment.NewInstance(chatTitle, chatGroupJsonData);
-            FragmentManager.BeginTransaction().Replace(Resource.Id.mainContainer, fragment).AddToBackStack(null).Commit();
+            FragmentManager.BeginTransaction().Replace(Resource.Id.container, fragment).AddToBackStack(null).Commit();
         }
     }
 }
