@@ -35,8 +35,8 @@ namespace Device
         int snackbarsShown;
 
         /// <summary>
-        /// Sets XDG_DATA_HOME to the data folder and the current directory to the app's folder,
-        /// launches the app and runs until idle.
+        /// Sets XDG_DATA_HOME to the data folder, the network switch from it and the current
+        /// directory to the app's folder, launches the app and runs until idle.
         /// </summary>
         public DeviceSession(string dataDir, double idleSeconds = 15)
         {
@@ -45,7 +45,8 @@ namespace Device
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataDir);
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             IdleLimit = TimeSpan.FromSeconds(idleSeconds);
-            CrossConnectivity.Current.IsConnected = true;
+            // The network switch is the phone's own, so it stays off across a restart.
+            CrossConnectivity.Current.IsConnected = !File.Exists(Path.Combine(DataDir, "offline"));
             Device = new AndroidDevice(typeof(CalteviaApplication).Assembly, DataDir);
             Device.Start();
             Idle = Device.RunUntilIdle(IdleLimit);
@@ -415,6 +416,14 @@ namespace Device
                 case "offline":
                 case "online":
                     CrossConnectivity.Current.IsConnected = words[0] == "online";
+                    if (CrossConnectivity.Current.IsConnected)
+                    {
+                        File.Delete(Path.Combine(DataDir, "offline"));
+                    }
+                    else
+                    {
+                        File.WriteAllText(Path.Combine(DataDir, "offline"), "");
+                    }
                     return null;
                 case "push":
                     var pairs = words.Skip(1).Select(w => w.Split('=', 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "");

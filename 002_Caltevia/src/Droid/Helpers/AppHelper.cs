@@ -22,19 +22,22 @@ namespace Caltevia.Droid.Helpers
         }
 
         /// <summary>
-        /// Shows a dialog that only its buttons close; a null handler makes its button just
-        /// dismiss the dialog.
+        /// Shows a dialog that only its buttons close; a null positive handler makes its button
+        /// just dismiss the dialog, a null negative handler leaves the negative button out.
         /// </summary>
         public static void ShowConfirmDialog(Context context, string title, string message, int positiveResId, int negativeResId,
             EventHandler<DialogClickEventArgs> positive, EventHandler<DialogClickEventArgs> negative)
         {
-            new AlertDialog.Builder(context)
+            var builder = new AlertDialog.Builder(context)
                 .SetTitle(title)
                 .SetMessage(message)
                 .SetPositiveButton(positiveResId, positive)
-                .SetNegativeButton(negativeResId, negative)
-                .SetCancelable(false)
-                .Show();
+                .SetCancelable(false);
+            if (negative != null)
+            {
+                builder.SetNegativeButton(negativeResId, negative);
+            }
+            builder.Show();
         }
 
         public static void HideKeyboard(Context context)
