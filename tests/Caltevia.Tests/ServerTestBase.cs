@@ -68,14 +68,20 @@ namespace Caltevia.Tests
         });
 
         /// <summary>
-        /// Starts a view model's job and waits for the event it raises.
+        /// Starts a view model's job and waits for the event it raises, then for the view model to
+        /// be idle again (most raise their event before they cache and clear IsBusy).
         /// </summary>
         protected static async Task<T> Raised<T>(Action<EventHandler<T>> subscribe, Action start)
         {
-            var raised = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-            subscribe((s, e) => raised.TrySetResult(e));
+            var raised = new TaskCompletionSource<(object Sender, T Args)>(TaskCreationOptions.RunContinuationsAsynchronously);
+            subscribe((s, e) => raised.TrySetResult((s, e)));
             start();
-            return await raised.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            var (sender, args) = await raised.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            for (var i = 0; i < 500 && ((BaseViewModel)sender).IsBusy; i++)
+            {
+                await Task.Delay(20);
+            }
+            return args;
         }
 
         /// <summary>
