@@ -369,34 +369,6 @@ namespace Android.App
             button.Handler?.Invoke(this, new DialogClickEventArgs(which));
             Dismiss();
         }
-
-        public class Builder : Java.Lang.Object
-        {
-            readonly AlertDialog dialog;
-
-            public Builder(Context context)
-            {
-                dialog = new AlertDialog(context);
-            }
-
-            string Text(int resId) => dialog.Context.GetString(resId);
-
-            public Builder SetTitle(string title) { dialog.Title = title; return this; }
-
-            public Builder SetMessage(string message) { dialog.Message = message; return this; }
-
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.Buttons.Add((-1, text, handler)); return this; }
-
-            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(Text(textId), handler);
-
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.Buttons.Add((-2, text, handler)); return this; }
-
-            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(Text(textId), handler);
-
-            public Builder SetCancelable(bool cancelable) { dialog.SetCancelable(cancelable); return this; }
-
-            public AlertDialog Show() { dialog.Show(); return dialog; }
-        }
     }
 
     public enum NotificationImportance

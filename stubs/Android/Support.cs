@@ -699,7 +699,7 @@ namespace Android.Support.V7.App
         {
         }
 
-        public new class Builder : Java.Lang.Object
+        public class Builder : Java.Lang.Object
         {
             readonly AlertDialog dialog;
 
@@ -714,13 +714,9 @@ namespace Android.Support.V7.App
 
             public Builder SetMessage(string message) { dialog.Message = message; return this; }
 
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.Buttons.Add((-1, text, handler)); return this; }
+            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) { dialog.Buttons.Add((-1, Text(textId), handler)); return this; }
 
-            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(Text(textId), handler);
-
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.Buttons.Add((-2, text, handler)); return this; }
-
-            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(Text(textId), handler);
+            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) { dialog.Buttons.Add((-2, Text(textId), handler)); return this; }
 
             public Builder SetCancelable(bool cancelable) { dialog.SetCancelable(cancelable); return this; }
 

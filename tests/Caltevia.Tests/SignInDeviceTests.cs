@@ -72,7 +72,7 @@ namespace Caltevia.Tests
             Assert.Contains("/connect/endsession", Phone.BrowserUrl);
             Assert.Empty(Api.PushTokens);
             Assert.Equal(new[] { "push_notification_token" }, SettingsOf(DataDir).Properties().Select(p => p.Name));
-            Assert.Empty(Directory.GetFiles(DataDir, "*.json", SearchOption.AllDirectories).Where(f => !f.EndsWith("settings.json")));
+            Assert.DoesNotContain(Directory.GetFiles(DataDir, "*.json", SearchOption.AllDirectories), f => !f.EndsWith("settings.json"));
             Assert.StartsWith("You have been logged out", Phone.Text("textViewMessage"));
             Assert.True(Phone.IsShown(Phone.Find("textViewContinue")));
 
