@@ -41,11 +41,6 @@ namespace Caltevia
         {
             execute(parameter);
         }
-
-        public void ChangeCanExecute()
-        {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-        }
     }
 
     /// <summary>
