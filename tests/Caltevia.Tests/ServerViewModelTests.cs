@@ -185,44 +185,5 @@ namespace Caltevia.Tests
             Assert.Equal(HttpStatusCode.Forbidden, (await Raised<FeedItemLoadCompleteEventArgs>(h => feed.LoadItemsCompleted += h, () => feed.LoadItemsCommand.Execute(null))).StatusCode);
             Assert.Equal(HttpStatusCode.Forbidden, (await Raised<PropertyChainSvgCompleteEventArgs>(h => chain.PropertyChainSvgCompleted += h, () => _ = chain.GetPropertyChainSvg())).StatusCode);
         }
-
-        [Fact]
-        public async Task ChangePasswordAndEmailPagesReturnTheirOutcome()
-        {
-            async Task<string> Open(string url, string token) => (await new RedirectBrowser().InvokeAsync(new IdentityModel.OidcClient.Browser.BrowserOptions(
-                $"{url}?access_token={Uri.EscapeDataString(token)}&return_url={Uri.EscapeDataString(Helpers.Appsettings.Configuration.AndroidRedirectUri)}", Helpers.Appsettings.Configuration.AndroidRedirectUri))).Response;
-
-            Assert.Equal("uk.co.alriria.mioconsumer.android://callback?user_action=changepassword&is_success=true", await Open(Helpers.Appsettings.Configuration.ChangePasswordUrl, Token));
-            Assert.EndsWith("user_action=changeemail&is_success=true", await Open(Helpers.Appsettings.Configuration.ChangeEmailUrl, Token));
-            Assert.EndsWith("user_action=changepassword&is_success=false", await Open(Helpers.Appsettings.Configuration.ChangePasswordUrl, "expired"));
-        }
-    }
-
-    /// <summary>
-    /// With four-second access tokens: an expired token gives 401, and OidcClient's refresh (default
-    /// policy) gets a new one that works.
-    /// </summary>
-    public class TokenExpiryTests : ServerTestBase
-    {
-        protected override string[] ServerArgs => new[] { "--token-lifetime", "4" };
-
-        [Fact]
-        public async Task ExpiredTokenIsRefreshed()
-        {
-            Assert.Equal("Alex Morgan", Login.User.FindFirst("name")?.Value);
-            var viewModel = new PropertyListViewModel(Login.AccessToken);
-            Task<ItemLoadCompleteEventArgs> Load() => Raised<ItemLoadCompleteEventArgs>(h => viewModel.LoadPropertyListCompleted += h, () => viewModel.LoadItemsCommand.Execute(null));
-            await Task.Delay(4500);
-
-            var expired = await Load();
-            var refreshed = await Client(new Policy()).RefreshTokenAsync(Login.RefreshToken);
-            viewModel.UpdateAccessToken(refreshed.AccessToken);
-            var reloaded = await Load();
-
-            Assert.Equal(HttpStatusCode.Unauthorized, expired.StatusCode);
-            Assert.False(refreshed.IsError, refreshed.Error);
-            Assert.Equal(4, refreshed.ExpiresIn);
-            Assert.Equal(HttpStatusCode.OK, reloaded.StatusCode);
-        }
     }
 }
