@@ -20,8 +20,6 @@ namespace Android.Content
 
         public virtual Res.Resources Resources => AndroidDevice.Current.Resources;
 
-        public virtual Context ApplicationContext => AndroidDevice.Current.Application;
-
         public string GetString(int resId)
         {
             return Resources.GetString(resId);

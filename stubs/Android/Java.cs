@@ -18,8 +18,6 @@ namespace Java.Lang
         {
         }
 
-        public IntPtr Handle => IntPtr.Zero;
-
         public void Dispose()
         {
             Dispose(true);
