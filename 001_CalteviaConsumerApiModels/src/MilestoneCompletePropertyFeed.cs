@@ -18,11 +18,13 @@ namespace Caltevia.ConsumerApi.Models
         public string ClientTypeDescription { set; get; }
         public string CompletedDateDisplayString {
             get {
-                // The offset is dropped and the clock time is treated as UTC before converting to
-                // local time. A null date is not checked here and goes through as
-                // DateTime.MinValue.
-                var localDateTime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(this.CompletedDate.HasValue ? this.CompletedDate.Value.DateTime : default(DateTime?)), TimeZoneInfo.Local);
-                // The "Completed: " prefix is added even when the date came from a null value.
+                // A missing date gives an empty string rather than a prefixed one.
+                if (!this.CompletedDate.HasValue)
+                {
+                    return string.Empty;
+                }
+                // The offset is applied, so the instant is converted from UTC to local time.
+                var localDateTime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(this.CompletedDate.HasValue ? this.CompletedDate.Value.UtcDateTime : default(DateTime?)), TimeZoneInfo.Local);
                 return "Completed: " + localDateTime.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
             }
         }

@@ -23,9 +23,13 @@ namespace Caltevia.ConsumerApi.Models
         public string ClientTypeDescription { set; get; }
         public string DueDateDisplayString {
             get {
-                // The same conversion as the completed feed: the offset is dropped, and null
-                // becomes DateTime.MinValue.
-                var localDateTime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(this.DueDate.HasValue ? this.DueDate.Value.DateTime : default(DateTime?)), TimeZoneInfo.Local);
+                // The same conversion as the completed feed: the offset is applied, and a missing
+                // date gives an empty string.
+                if (!this.DueDate.HasValue)
+                {
+                    return string.Empty;
+                }
+                var localDateTime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(this.DueDate.HasValue ? this.DueDate.Value.UtcDateTime : default(DateTime?)), TimeZoneInfo.Local);
                 var displayString = localDateTime.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                 // ToString with this format never returns empty, so the "Due: " prefix is always
                 // added.

@@ -94,9 +94,8 @@ namespace Caltevia.ConsumerApi.Models
                 {
                     return string.Empty;
                 }
-                // DateTime drops the offset, so the clock time is treated as UTC. E.g. 10:00+02:00
-                // is read as 10:00 UTC, not 08:00.
-                var localDateTime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(this.CompletedDate.HasValue ? this.CompletedDate.Value.DateTime : default(DateTime?)), TimeZoneInfo.Local);
+                // UtcDateTime applies the offset. E.g. 10:00+02:00 is read as 08:00 UTC.
+                var localDateTime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(this.CompletedDate.HasValue ? this.CompletedDate.Value.UtcDateTime : default(DateTime?)), TimeZoneInfo.Local);
                 return "Completed: " + localDateTime.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
             }
         }
@@ -109,7 +108,7 @@ namespace Caltevia.ConsumerApi.Models
                 {
                     return string.Empty;
                 }
-                var localDateTime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(this.DueDate.HasValue ? this.DueDate.Value.DateTime : default(DateTime?)), TimeZoneInfo.Local);
+                var localDateTime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(this.DueDate.HasValue ? this.DueDate.Value.UtcDateTime : default(DateTime?)), TimeZoneInfo.Local);
                 var displayString = localDateTime.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                 // The format always yields text, so the prefix is always applied here.
                 return !string.IsNullOrEmpty(displayString) ? "Due: " + displayString : displayString;

@@ -102,7 +102,7 @@ namespace Caltevia.Tests
         }
 
         [Fact]
-        public void FeedPagesBackToItsFirstEntryAndItsCardsOpenTheirPages()
+        public async Task FeedPagesBackToItsFirstEntryAndItsCardsOpenTheirPages()
         {
             SignedIn();
             Phone.Run("tap taskCount");
@@ -126,6 +126,15 @@ namespace Caltevia.Tests
             Phone.Run("row 1");
             Assert.Equal("Orchard Lane - Sales progression", Phone.Text("toolbarTitle"));
             Assert.Equal(5, Texts("messageText").Count);
+
+            // A next page that fails with nothing cached takes its load-more footer away again.
+            Phone.Run("back");
+            Phone.Run("nav feed");
+            await Server.StopAsync();
+            Phone.Run("scroll");
+            Assert.True(Phone.IsShown(Phone.Find("errorText")));
+            Assert.DoesNotContain("(footer)", Phone.Run("scroll"));
+            Assert.Empty(Phone.Crashes);
         }
 
         [Fact]
@@ -248,6 +257,21 @@ namespace Caltevia.Tests
             Assert.Contains("buttons: [positive] Try again  [negative] Cancel", Phone.Run("row 4"));
             Assert.Contains("[positive] Try again", Phone.Run("button Try again"));
             Assert.DoesNotContain("AlertDialog", Phone.Run("button Cancel"));
+        }
+
+        [Fact]
+        public void ChainRefreshesTheTokenEachTimeItExpires()
+        {
+            SignedIn();
+            Phone.Run("tap taskCount");
+            Phone.Run("nav chain");
+            for (var i = 0; i < 2; i++)
+            {
+                Thread.Sleep(2500);
+                Phone.Run("refresh");
+                Assert.Equal(("HomeActivity", "Chain"), (Phone.TopActivityName, Phone.Text("toolbarTitle")));
+            }
+            Assert.Contains("First-time buyer (no chain)", Phone.Html("pageChainWebView"));
         }
     }
 }

@@ -76,6 +76,26 @@ namespace Caltevia.Tests
             Assert.True(viewModel.IsLastPage);
             Assert.Equal(new[] { "03/11/2026", "01/11/2026" }, viewModel.Items.Select(i => i.ItemDate));
             Assert.Equal(new[] { PropertyFeedItemType.EducationPropertyFeed, PropertyFeedItemType.ChatMessageCountPropertyFeed }, viewModel.Items[0].ItemList.Select(i => i.Type));
+
+            // Another offline load shows the cached days once, not appended again.
+            viewModel.LoadItemsCommand.Execute(null);
+            Assert.Equal(new[] { "03/11/2026", "01/11/2026" }, viewModel.Items.Select(i => i.ItemDate));
+        }
+
+        [Fact]
+        public void MilestoneDatesShowTheLocalDayOfTheirInstantAndNothingWhenMissing()
+        {
+            // 23:00 local time today, sent with a +02:00 offset: read as UTC clock time it would
+            // be tomorrow.
+            var lateToday = new DateTimeOffset(DateTime.Today.AddHours(23)).ToOffset(TimeSpan.FromHours(2));
+            var today = DateTime.Today.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            var instance = new MilestoneInstance { CompletedDate = lateToday, DueDate = lateToday };
+
+            Assert.Equal(("Completed: " + today, "Due: " + today), (instance.CompletedDateDisplayString, instance.DueDateDisplayString));
+            Assert.Equal("Completed: " + today, new MilestoneCompletePropertyFeed { CompletedDate = lateToday }.CompletedDateDisplayString);
+            Assert.Equal("Due: " + today, new MilestoneDuePropertyFeed { DueDate = lateToday }.DueDateDisplayString);
+            Assert.Equal("", new MilestoneCompletePropertyFeed().CompletedDateDisplayString);
+            Assert.Equal("", new MilestoneDuePropertyFeed().DueDateDisplayString);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -101,6 +102,14 @@ namespace Caltevia.Tests
             Phone.Run("open 0");
             Assert.Equal("Feed", Phone.Text("toolbarTitle"));
 
+            // A data-only message is posted under the app's name; a group id that is not a number
+            // opens the feed.
+            Phone.Run("push projectId=1201 groupId=general notificationType=message");
+            Assert.Equal(("Caltevia", (string)null), Phone.Notifications.Single());
+            Phone.Run("open 0");
+            Assert.Equal("Feed", Phone.Text("toolbarTitle"));
+            Assert.Empty(Phone.Crashes);
+
             // A project the consumer is not linked to answers 403: back to the property list.
             Phone.Run("push projectId=999 notificationType=message title=Other body=There");
             Phone.Run("open 0");
@@ -113,28 +122,34 @@ namespace Caltevia.Tests
         }
 
         /// <summary>
-        /// Access tokens that live 3 seconds: the property list refreshes an expired one once, and
-        /// signs out on the next 401.
+        /// Access tokens that live 3 seconds: the property list refreshes an expired one each time
+        /// it expires, and signs out on a 401 after a refresh that was refused.
         /// </summary>
         public class ShortTokens : DeviceTestBase
         {
             protected override string[] ServerArgs => new[] { "--token-lifetime", "3" };
 
             [Fact]
-            public void ExpiredTokenIsRefreshedOnceThenASecond401SignsOut()
+            public async Task ExpiredTokenIsRefreshedEachTimeThenA401AfterARefusedRefreshSignsOut()
             {
                 SignedIn();
-                var signedInToken = (string)SettingsOf(DataDir)["access_token"];
+                var tokens = new List<string> { (string)SettingsOf(DataDir)["access_token"] };
 
-                Thread.Sleep(3100);
-                Phone.Run("refresh");
-                Assert.Equal("PropertyActivity", Phone.TopActivityName);
-                Assert.Equal("14 Orchard Lane, Harrogate", Phone.Text("propertyAddress"));
-                Assert.NotEqual(signedInToken, (string)SettingsOf(DataDir)["access_token"]);
+                for (var i = 0; i < 2; i++)
+                {
+                    Thread.Sleep(3100);
+                    Phone.Run("refresh");
+                    Assert.Equal("PropertyActivity", Phone.TopActivityName);
+                    Assert.Equal("14 Orchard Lane, Harrogate", Phone.Text("propertyAddress"));
+                    tokens.Add((string)SettingsOf(DataDir)["access_token"]);
+                }
+                Assert.Equal(3, tokens.Distinct().Count());
 
-                Thread.Sleep(3100);
+                // A restarted server knows no token: the refresh is refused and the retry's 401
+                // signs out (settings cleared), so the splash screen signs in afresh and asks again.
+                await DisposeAsync();
+                await InitializeAsync();
                 Phone.Run("refresh");
-                // Signed out (settings cleared), the splash screen signs in afresh and asks again.
                 Assert.Equal("EnableNotificationActivity", Phone.TopActivityName);
             }
         }

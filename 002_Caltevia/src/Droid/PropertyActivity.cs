@@ -42,8 +42,8 @@ namespace Caltevia.Droid
 
         public PropertyListViewModel ViewModel { get; set; }
         /// <summary>
-        /// Guards the expired-token path so the token is refreshed at most once per activity
-        /// instance; a second Unauthorized result signs the user out instead of looping.
+        /// Guards the expired-token path so the token is refreshed at most once until a load
+        /// succeeds; a second Unauthorized result signs the user out instead of looping.
         /// </summary>
         bool TokenAutoRefreshed { get; set; }
 
@@ -182,6 +182,7 @@ namespace Caltevia.Droid
             refreshLayout.Refreshing = false;
             if ((int)e.StatusCode == (int)System.Net.HttpStatusCode.OK)
             {
+                TokenAutoRefreshed = false;
                 AddListItems(e.Count);
             }
             else if ((int)e.StatusCode == (int)System.Net.HttpStatusCode.Unauthorized)

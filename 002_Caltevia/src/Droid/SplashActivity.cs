@@ -261,14 +261,14 @@ namespace Caltevia.Droid
             var notificationType = string.Empty;
             if (intent.HasExtra("projectId"))
             {
-                // projectId and groupId arrive as string extras. Convert.ToInt32 turns a null
-                // string into 0 and throws FormatException on text that is not a number.
-                projectId = Convert.ToInt32(intent.GetStringExtra("projectId"));
+                // projectId and groupId arrive as string extras. One that is empty or not a
+                // number is taken as absent.
+                projectId = int.TryParse(intent.GetStringExtra("projectId"), out var project) ? project : (int?)null;
             }
 
             if (intent.HasExtra("groupId"))
             {
-                groupId = Convert.ToInt32(intent.GetStringExtra("groupId"));
+                groupId = int.TryParse(intent.GetStringExtra("groupId"), out var group) ? group : (int?)null;
             }
 
             if (intent.HasExtra("badge"))

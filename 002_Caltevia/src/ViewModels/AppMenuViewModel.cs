@@ -101,8 +101,8 @@ namespace Caltevia.ViewModels
 					{
 						if (prop.ProjectId == projectId)
 						{
-							prop.UnreadMessageCount = unreadMessageCount.Count;
-							prop.PendingTaskCount = pendingTaskCount.Count;
+							prop.UnreadMessageCount = unreadMessageCount?.Count ?? prop.UnreadMessageCount;
+							prop.PendingTaskCount = pendingTaskCount?.Count ?? prop.PendingTaskCount;
 							UpdatedProperty = prop;
 							LoadUpdatedPropertyCompleted?.Invoke(this, new ItemLoadCompleteEventArgs(1, response.StatusCode));
 							break;

@@ -74,10 +74,10 @@ namespace Caltevia.ViewModels
                 var MileStoneProgressionIndicatorResult = await DataStore.GetMilestoneProgressionIndicator();
                 if (MileStoneProgressionIndicatorResult?.Result != null && MileStoneProgressionIndicatorResult.StatusCode == HttpStatusCode.OK)
                 {
-                    // Find returns null when no indicator matches projectId; the access to Svg
-                    // then throws and the reload ends without raising the event.
+                    // Find returns null when no indicator matches projectId; the graphic then
+                    // stays empty.
                     var indicator = MileStoneProgressionIndicatorResult.Result.Find(p => p.ProjectId.Equals(projectId));
-                    propertySVG = indicator.Svg;
+                    propertySVG = indicator?.Svg ?? string.Empty;
                 }
 
                 var webResult = await DataStore.GetConsumerProperties();

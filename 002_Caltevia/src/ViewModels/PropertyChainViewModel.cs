@@ -66,8 +66,9 @@ namespace Caltevia.ViewModels
             {
                 var response = await DataStore.GetConsumerChainSvg(projectId);
 
-                // Whatever the status code, the result is passed on and cached, so a failed fetch
-                // can overwrite a good cached diagram. A null response raises no event.
+                // Whatever the status code, the result is passed on; only a successful one is
+                // cached, so a failed fetch keeps the good cached diagram. A null response raises
+                // no event.
                 if (response != null)
                 {
                     // The event fires before the cache write, so a write failure is caught below
@@ -76,7 +77,8 @@ namespace Caltevia.ViewModels
 
                     var cacheCollectionKey = "CalteviaGetConsumerChainSvg" + projectId.ToString();                    
 
-                    await BlobCache.UserAccount.InsertObject(cacheCollectionKey, response.Result);
+                    if (response.StatusCode == HttpStatusCode.OK)
+                        await BlobCache.UserAccount.InsertObject(cacheCollectionKey, response.Result);
                 }                
             }
             catch (NullReferenceException)

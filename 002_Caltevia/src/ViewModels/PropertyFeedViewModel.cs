@@ -227,7 +227,7 @@ namespace Caltevia.ViewModels
                         }
                         else
                         {
-                            var savedResponse = await BlobCache.UserAccount.GetObject<WebServiceResponse<PropertyFeed>>(accountKey);
+                            var savedResponse = await BlobCache.UserAccount.GetObject<WebServiceResponse<PropertyFeed>>(accountKey).Catch(Observable.Return<WebServiceResponse<PropertyFeed>>(null));
                             if (savedResponse != null)
                             {
                                 AppendResponseInSavedRssponse(savedResponse, response);
@@ -300,11 +300,13 @@ namespace Caltevia.ViewModels
             {
                 try
                 {
-                    // Offline, the whole cached feed for this project is shown at once. It is
-                    // marked as the last page so no further paging is tried.
+                    // Offline, the whole cached feed for this project is shown at once, in place
+                    // of what the list held. It is marked as the last page so no further paging is
+                    // tried.
                     var response = await BlobCache.UserAccount.GetObject<WebServiceResponse<PropertyFeed>>(string.Concat("CalteviaGetPropertyFeed", projectId.ToString()));
                     if (response != null)
                     {
+                        Items.Clear();
                         var dates = GetItemDatesFrom(response);
                         totalItemCount = dates.Count;
                         foreach (var item in dates)

@@ -137,6 +137,7 @@ namespace Caltevia.ViewModels
 
                     completedTasks = await BlobCache.UserAccount.GetObject<List<MilestoneInstance>>(cacheCompletedCollectionKey);
                     CompletedTasks = completedTasks;
+                    IsShowPendingTaskFooter = PendingTasks.Count > 4;
 
                     observableCollection = await BlobCache.UserAccount.GetObject<ObservableCollection<Milestones>>(cacheCollectionKey);
 

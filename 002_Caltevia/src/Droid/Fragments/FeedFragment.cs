@@ -105,6 +105,11 @@ namespace Caltevia.Droid.Fragments
                 FeedItemLoading = true;
                 ViewModel.LoadItemsCommand.Execute(null);
             }
+            else
+            {
+                // A recreated view has a new, empty adapter: it is filled from the held items.
+                AddListItems(0, ViewModel.Items.Count);
+            }
         }
 
         public override void OnDestroyView()
@@ -260,6 +265,7 @@ namespace Caltevia.Droid.Fragments
 
             if (e.StatusCode == System.Net.HttpStatusCode.OK)
             {
+                TokenAutoRefreshed = false;
                 AddListItems(e.NewSection, e.Count);
             } else if (e.StatusCode == System.Net.HttpStatusCode.Unauthorized)
             {
@@ -285,15 +291,19 @@ namespace Caltevia.Droid.Fragments
                 {
                     AddListItems(e.NewSection, e.Count);
                 }
+                else
+                {
+                    listView.RemoveFooterView(listLoadMoreView);
+                }
 				ShowErrorBar(e.StatusCode, Utility.GetLoadingErrorMessageforStatusCode(e.StatusCode));
             }    
         }
 
         private void AddListItems(int section, int count)
         {
-            // This passes null to ShowProgressDialog when the section and the count are both zero
-            // or less.
-            if (section <= 0 && count <= 0)
+            // An empty list shows loading while another page will load (OnScroll starts it);
+            // after the last page nothing is loading, so nothing is shown.
+            if (section <= 0 && count <= 0 && !ViewModel.IsLastPage)
                 ShowProgressDialog(null);
 
             // FooterViewsCount is never negative, so the removal always runs. That covers the case

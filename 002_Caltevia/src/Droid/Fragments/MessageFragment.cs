@@ -43,7 +43,7 @@ namespace Caltevia.Droid.Fragments
         public GroupMessageListViewModel ViewModel { get; set; }
 
         /// <summary>
-        /// Limits token refresh to one attempt per fragment instance; a second Unauthorized signs
+        /// Limits token refresh to one attempt until a load succeeds; a second Unauthorized signs
         /// the user out instead of looping.
         /// </summary>
         private bool TokenAutoRefreshed { get; set; }
@@ -212,12 +212,13 @@ namespace Caltevia.Droid.Fragments
 
             if (e.StatusCode == HttpStatusCode.OK)
             {
+                TokenAutoRefreshed = false;
                 AddListItems(e.Count);
             }
             else if (e.StatusCode == HttpStatusCode.Unauthorized)
             {
-                // First Unauthorized: refresh the token and reload once. The flag is never reset,
-                // so any later Unauthorized signs out.
+                // First Unauthorized: refresh the token and reload once. The flag is reset by the
+                // next successful load, so only an Unauthorized before then signs out.
                 if (!TokenAutoRefreshed)
                 {
                     TokenAutoRefreshed = true;
@@ -296,7 +297,13 @@ namespace Caltevia.Droid.Fragments
 
         private void PostMessageCompleted(object sender, ItemPostCompleteEventArgs e)
         {
-            if (!IsAdded) return;
+            if (!IsAdded)
+            {
+                // Left before the post completed: the draft OnStop saved is the sent text.
+                if (e.StatusCode == System.Net.HttpStatusCode.OK)
+                    Settings.SetTypedMessage(messageGroup.ChatGroupId, string.Empty);
+                return;
+            }
 
             DismissProgressDialog();
 

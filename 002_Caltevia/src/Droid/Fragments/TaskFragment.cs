@@ -39,9 +39,8 @@ namespace Caltevia.Droid.Fragments
         private MilestoneInstance SelectedTask { get; set; }
         private string SelectedCompletedDate { get; set; }
         /// <summary>
-        /// Set after the first 401, so a second 401 logs the user out instead of refreshing the
-        /// token again. It is never reset, so this fragment instance gets one refresh for its whole
-        /// lifetime.
+        /// Set after a 401, so a second 401 logs the user out instead of refreshing the token
+        /// again. A successful load resets it, so a token that expires later is refreshed again.
         /// </summary>
         private bool TokenAutoRefreshed { get; set; }
 
@@ -88,8 +87,8 @@ namespace Caltevia.Droid.Fragments
             if (ViewModel == null)
             {
                 // The view model is created once per fragment instance. A later view recreation
-                // keeps the loaded items and the event subscriptions, so handlers are not attached
-                // twice.
+                // keeps the loaded items (OnStart shows them) and the event subscriptions, so
+                // handlers are not attached twice.
                 ViewModel = new TaskListViewModel(Settings.ProjectId, Settings.AccessToken);
                 ViewModel.LoadItemsCompleted += LoadTaskListItemsCompleted;
                 ViewModel.MilestoneClearEvent += MilestoneClearEvent;
@@ -112,6 +111,11 @@ namespace Caltevia.Droid.Fragments
             {
                 ShowProgressDialog(context.Resources.GetString(Resource.String.loading_text));
                 ViewModel.LoadItemsCommand.Execute(null);
+            }
+            else
+            {
+                // A recreated view has a new, empty adapter: it is filled from the held items.
+                AddListItems(ViewModel.Items.Count);
             }
         }
 
@@ -231,6 +235,7 @@ namespace Caltevia.Droid.Fragments
 
             if (e.StatusCode == System.Net.HttpStatusCode.OK)
             {
+                TokenAutoRefreshed = false;
                 AddListItems(e.Count);
             } else if (e.StatusCode == System.Net.HttpStatusCode.Unauthorized)
             {
@@ -330,8 +335,8 @@ namespace Caltevia.Droid.Fragments
 			DismissProgressDialog();
             DismissErrorBar();
 
-            // A 401 here also spends the single refresh. After the refresh the list is reloaded,
-            // and the complete request is not sent again.
+            // A 401 here also spends the refresh until the next successful load. After the refresh
+            // the list is reloaded, and the complete request is not sent again.
             if (e.StatusCode == System.Net.HttpStatusCode.Unauthorized)
             {
                 if (!TokenAutoRefreshed)
@@ -371,7 +376,7 @@ namespace Caltevia.Droid.Fragments
             DismissErrorBar();
 
             // Same auth handling as for completion. The shared TokenAutoRefreshed flag means a 401
-            // from any request uses up the one refresh.
+            // from any request uses up the refresh until the next successful load.
             if (e.StatusCode == System.Net.HttpStatusCode.Unauthorized)
             {
                 if (!TokenAutoRefreshed)

@@ -124,6 +124,7 @@ namespace Caltevia.Droid.Fragments
 
             if (e.StatusCode == System.Net.HttpStatusCode.OK)
             {
+                TokenAutoRefreshed = false;
                 LoadPropertyChainSvgOnPage(e);
             }
             else if (e.StatusCode == System.Net.HttpStatusCode.Unauthorized)

@@ -28,7 +28,7 @@ namespace Caltevia.Droid.Fragments
         private Android.Support.V4.Widget.SwipeRefreshLayout refreshLayout;
         private EducationListAdapter listAdapter;
         /// <summary>
-        /// Allows one automatic token renewal per fragment instance; a second Unauthorized logs the
+        /// Allows one automatic token renewal until a load succeeds; a second Unauthorized logs the
         /// user out.
         /// </summary>
         private bool TokenAutoRefreshed { get; set; }
@@ -133,6 +133,7 @@ namespace Caltevia.Droid.Fragments
 
             if (e.StatusCode == System.Net.HttpStatusCode.OK)
             {
+                TokenAutoRefreshed = false;
                 ShowEducationListData();
             }
             else if (e.StatusCode == System.Net.HttpStatusCode.Unauthorized)

@@ -121,6 +121,7 @@ namespace Caltevia.Droid.Fragments
 
             if (e.StatusCode == System.Net.HttpStatusCode.OK)
             {
+                TokenAutoRefreshed = false;
                 AddListItems(e.Count);
             }
             else if (e.StatusCode == System.Net.HttpStatusCode.Unauthorized)

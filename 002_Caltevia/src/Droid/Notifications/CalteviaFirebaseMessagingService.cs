@@ -33,8 +33,8 @@ namespace Caltevia.Droid.Notifications
             Intent intent = new Intent("badge-update-receiver");
             LocalBroadcastManager.GetInstance(this).SendBroadcast(intent);
 
-            // GetNotification() is null for data-only messages, and SendNotification reads
-            // notification.Title without a null check.
+            // GetNotification() is null for data-only messages; SendNotification then uses the app
+            // name as the title and no text.
             SendNotification(message.GetNotification(), message.Data);
         }
 
@@ -56,14 +56,14 @@ namespace Caltevia.Droid.Notifications
             // notification is not shown there.
             var notificationBuilder = new NotificationCompat.Builder(this, "caltevia_notification_channel")
                 .SetSmallIcon(Resource.Drawable.icon)
-                .SetContentTitle(string.IsNullOrWhiteSpace(notification.Title) ? GetString(Resource.String.app_name) : notification.Title)
-                .SetContentText(notification.Body)
+                .SetContentTitle(string.IsNullOrWhiteSpace(notification?.Title) ? GetString(Resource.String.app_name) : notification.Title)
+                .SetContentText(notification?.Body)
                 .SetColor(ContextCompat.GetColor(this, Resource.Color.lanrenor_blue))
-                .SetStyle(new NotificationCompat.BigTextStyle().BigText(notification.Body))
+                .SetStyle(new NotificationCompat.BigTextStyle().BigText(notification?.Body))
                 .SetAutoCancel(true)
                 .SetSound(defaultSoundUri)
                 .SetPriority((int)NotificationPriority.Max)
-                .SetNumber(intent.GetIntExtra("badge", 0)) // can only use this to add a consecutive numbered badge in the top right corner of the icon in the app drawer, a custom badge count could not be applied.
+                .SetNumber(int.TryParse(intent.GetStringExtra("badge"), out var badge) ? badge : 0) // can only use this to add a consecutive numbered badge in the top right corner of the icon in the app drawer, a custom badge count could not be applied.
                 .SetContentIntent(pendingIntent);
 
             var notificationManager = NotificationManager.FromContext(this);
