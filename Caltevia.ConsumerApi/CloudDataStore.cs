@@ -86,8 +86,7 @@ namespace Caltevia.ConsumerApi
             var response = await client.GetAsync(consumerApiVersion + "/ConsumerProperties");
             if (response.IsSuccessStatusCode)
             {
-                var content = await response.Content.ReadAsStringAsync();
-                var json = content;
+                var json = await response.Content.ReadAsStringAsync();
                 // Parsing runs on a thread-pool thread so large bodies do not block the caller's
                 // context. If the body is the JSON literal null, the default list is replaced by
                 // null.
@@ -106,8 +105,7 @@ namespace Caltevia.ConsumerApi
             var response = await client.GetAsync($"{consumerApiVersion}/ConsumerChatGroups/{projectId}");
             if (response.IsSuccessStatusCode)
             {
-                var content = await response.Content.ReadAsStringAsync();
-                var json = content;
+                var json = await response.Content.ReadAsStringAsync();
                 chatGroups = await Task.Run<List<ChatGroup>>(() =>
                 {
                     return JsonConvert.DeserializeObject<List<ChatGroup>>(json);
@@ -127,8 +125,7 @@ namespace Caltevia.ConsumerApi
             var response = await client.GetAsync($"{consumerApiVersion}/ConsumerChatGroups/{projectId}/{groupId}");
             if (response.IsSuccessStatusCode)
             {
-                var content = await response.Content.ReadAsStringAsync();
-                var json = content;
+                var json = await response.Content.ReadAsStringAsync();
                 chatGroup = await Task.Run<ChatGroup>(() =>
                 {
                     return JsonConvert.DeserializeObject<ChatGroup>(json);
@@ -146,8 +143,7 @@ namespace Caltevia.ConsumerApi
 			var response = await client.GetAsync($"{consumerApiVersion}/ConsumerChatMessage/{projectId}/?groupId={groupId}&unreadOnly={unreadOnly}");
 			if (response.IsSuccessStatusCode)
 			{
-				var content = await response.Content.ReadAsStringAsync();
-				var json = content;
+				var json = await response.Content.ReadAsStringAsync();
 				chatDetail = await Task.Run<ChatDetail>(() =>
 				{
 					return JsonConvert.DeserializeObject<ChatDetail>(json);
@@ -163,8 +159,7 @@ namespace Caltevia.ConsumerApi
             var response = await client.GetAsync(consumerApiVersion + "/PendingTaskCount");
             if (response.IsSuccessStatusCode)
             {
-                var content = await response.Content.ReadAsStringAsync();
-                var json = content;
+                var json = await response.Content.ReadAsStringAsync();
                 pendingTaskCounts = await Task.Run<List<PendingTaskCount>>(() =>
                 {
                     return JsonConvert.DeserializeObject<List<PendingTaskCount>>(json);
@@ -183,8 +178,7 @@ namespace Caltevia.ConsumerApi
             var response = await client.GetAsync($"{consumerApiVersion}/PendingTaskCount/{projectId}");
             if (response.IsSuccessStatusCode)
             {
-                var content = await response.Content.ReadAsStringAsync();
-                var json = content;
+                var json = await response.Content.ReadAsStringAsync();
                 pendingTaskCount = await Task.Run<PendingTaskCount>(() =>
                 {
                     return JsonConvert.DeserializeObject<PendingTaskCount>(json);
@@ -200,8 +194,7 @@ namespace Caltevia.ConsumerApi
             var response = await client.GetAsync(consumerApiVersion + "/UnreadMessageCount");
             if (response.IsSuccessStatusCode)
             {
-                var content = await response.Content.ReadAsStringAsync();
-                var json = content;
+                var json = await response.Content.ReadAsStringAsync();
                 unreadMessageCount = await Task.Run<List<UnreadMessageCount>>(() =>
                 {
                     return JsonConvert.DeserializeObject<List<UnreadMessageCount>>(json);
@@ -220,8 +213,7 @@ namespace Caltevia.ConsumerApi
             var response = await client.GetAsync($"{consumerApiVersion}/UnreadMessageCount/{projectId}");
             if (response.IsSuccessStatusCode)
             {
-                var content = await response.Content.ReadAsStringAsync();
-                var json = content;
+                var json = await response.Content.ReadAsStringAsync();
                 unreadMessageCount = await Task.Run<UnreadMessageCount>(() =>
                 {
                     return JsonConvert.DeserializeObject<UnreadMessageCount>(json);
@@ -237,8 +229,7 @@ namespace Caltevia.ConsumerApi
             var response = await client.GetAsync(consumerApiVersion + "/UnreadPropertyFeedMessageCount");
             if (response.IsSuccessStatusCode)
             {
-                var content = await response.Content.ReadAsStringAsync();
-                var json = content;
+                var json = await response.Content.ReadAsStringAsync();
                 unreadPropertyFeedMessageCount = await Task.Run<List<UnreadPropertyFeedMessageCount>>(() =>
                 {
                     return JsonConvert.DeserializeObject<List<UnreadPropertyFeedMessageCount>>(json);
@@ -257,8 +248,7 @@ namespace Caltevia.ConsumerApi
             var response = await client.GetAsync($"{consumerApiVersion}/UnreadPropertyFeedMessageCount/{projectId}");
             if (response.IsSuccessStatusCode)
             {
-                var content = await response.Content.ReadAsStringAsync();
-                var json = content;
+                var json = await response.Content.ReadAsStringAsync();
                 unreadPropertyFeedMessageCount = await Task.Run<UnreadPropertyFeedMessageCount>(() =>
                 {
                     return JsonConvert.DeserializeObject<UnreadPropertyFeedMessageCount>(json);
@@ -274,8 +264,7 @@ namespace Caltevia.ConsumerApi
             var response = await client.GetAsync(consumerApiVersion + "/UnreadNotificationCount");
             if (response.IsSuccessStatusCode)
             {
-                var content = await response.Content.ReadAsStringAsync();
-                var json = content;
+                var json = await response.Content.ReadAsStringAsync();
                 unreadNotificationCount = await Task.Run<UnreadNotificationCount>(() =>
                 {
                     return JsonConvert.DeserializeObject<UnreadNotificationCount>(json);
@@ -291,16 +280,14 @@ namespace Caltevia.ConsumerApi
             var response = await client.GetAsync($"{consumerApiVersion}/ConsumerChainSvg/{projectId}");
             if (response.IsSuccessStatusCode)
             {
-                var content = await response.Content.ReadAsStringAsync();
-                var json = content;
+                var json = await response.Content.ReadAsStringAsync();
                 // The body is a JSON string literal, so it is deserialized to remove the
                 // surrounding quotes and escapes rather than used as raw text. On failure the
                 // result stays an empty string.
-                content = await Task.Run<String>(() =>
+                consumerChainSvg = await Task.Run<String>(() =>
                 {
                     return JsonConvert.DeserializeObject<String>(json);
                 });
-                consumerChainSvg = content;
             }
             return new WebServiceResponse<String>(response.StatusCode, consumerChainSvg);
         }
@@ -312,8 +299,7 @@ namespace Caltevia.ConsumerApi
             var response = await client.GetAsync($"{consumerApiVersion}/PropertyFeed/{projectId}");
             if (response.IsSuccessStatusCode)
             {
-                var content = await response.Content.ReadAsStringAsync();
-                var json = content;
+                var json = await response.Content.ReadAsStringAsync();
                 propertyFeed = await Task.Run<PropertyFeed>(() =>
                 {
                     return JsonConvert.DeserializeObject<PropertyFeed>(json);
@@ -333,8 +319,7 @@ namespace Caltevia.ConsumerApi
             var response = await client.GetAsync($"{consumerApiVersion}/PropertyFeed/{projectId}?startDate={startDate}&endDate={endDate}");
             if (response.IsSuccessStatusCode)
             {
-                var content = await response.Content.ReadAsStringAsync();
-                var json = content;
+                var json = await response.Content.ReadAsStringAsync();
                 propertyFeed = await Task.Run<PropertyFeed>(() =>
                 {
                     return JsonConvert.DeserializeObject<PropertyFeed>(json);
@@ -350,8 +335,7 @@ namespace Caltevia.ConsumerApi
             var response = await client.GetAsync(consumerApiVersion + "/EducationSections");
             if (response.IsSuccessStatusCode)
             {
-                var content = await response.Content.ReadAsStringAsync();
-                var json = content;
+                var json = await response.Content.ReadAsStringAsync();
                 educationSections = await Task.Run<List<EducationSection>>(() =>
                 {
                     return JsonConvert.DeserializeObject<List<EducationSection>>(json);
@@ -370,8 +354,7 @@ namespace Caltevia.ConsumerApi
             var response = await client.GetAsync(consumerApiVersion + "/EducationPageShortContent/" + pageId);
             if (response.IsSuccessStatusCode)
             {
-                var content = await response.Content.ReadAsStringAsync();
-                var json = content;
+                var json = await response.Content.ReadAsStringAsync();
                 educationPageShortContent = await Task.Run<EducationPageContent>(() =>
                 {
                     return JsonConvert.DeserializeObject<EducationPageContent>(json);
@@ -387,8 +370,7 @@ namespace Caltevia.ConsumerApi
             var response = await client.GetAsync(consumerApiVersion + "/EducationPageContent/" + pageId);
             if (response.IsSuccessStatusCode)
             {
-                var content = await response.Content.ReadAsStringAsync();
-                var json = content;
+                var json = await response.Content.ReadAsStringAsync();
                 educationPageContent = await Task.Run<EducationPageContent>(() =>
                 {
                     return JsonConvert.DeserializeObject<EducationPageContent>(json);
@@ -423,8 +405,7 @@ namespace Caltevia.ConsumerApi
 			var response = await client.GetAsync(consumerApiVersion + "/MilestoneProgressionIndicator");
 			if (response.IsSuccessStatusCode)
 			{
-				var content = await response.Content.ReadAsStringAsync();
-				var json = content;
+				var json = await response.Content.ReadAsStringAsync();
 				milestoneProgressionIndicatorList = await Task.Run<List<MilestoneProgressionIndicator>>(() =>
 				{
 					return JsonConvert.DeserializeObject<List<MilestoneProgressionIndicator>>(json);
@@ -440,8 +421,7 @@ namespace Caltevia.ConsumerApi
 			var response = await client.GetAsync($"{consumerApiVersion}/MilestoneProgressionIndicator/{projectId}");
 			if (response.IsSuccessStatusCode)
 			{
-				var content = await response.Content.ReadAsStringAsync();
-				var json = content;
+				var json = await response.Content.ReadAsStringAsync();
 				milestoneProgressionIndicator = await Task.Run<MilestoneProgressionIndicator>(() =>
 				{
 					return JsonConvert.DeserializeObject<MilestoneProgressionIndicator>(json);
@@ -462,8 +442,7 @@ namespace Caltevia.ConsumerApi
                 return new WebServiceResponse<Milestones>(response.StatusCode, milestones);
             }
 
-            var content = await response.Content.ReadAsStringAsync();
-            var json = content;
+            var json = await response.Content.ReadAsStringAsync();
             milestones = await Task.Run<Milestones>(() =>
             {
                 return JsonConvert.DeserializeObject<Milestones>(json);

@@ -24,7 +24,7 @@ namespace Caltevia.ConsumerApi.Models
                     return string.Empty;
                 }
                 // The offset is applied, so the instant is converted from UTC to local time.
-                var localDateTime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(this.CompletedDate.HasValue ? this.CompletedDate.Value.UtcDateTime : default(DateTime?)), TimeZoneInfo.Local);
+                var localDateTime = TimeZoneInfo.ConvertTimeFromUtc(this.CompletedDate.Value.UtcDateTime, TimeZoneInfo.Local);
                 return "Completed: " + localDateTime.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
             }
         }

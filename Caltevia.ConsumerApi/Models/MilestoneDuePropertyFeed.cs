@@ -29,7 +29,7 @@ namespace Caltevia.ConsumerApi.Models
                 {
                     return string.Empty;
                 }
-                var localDateTime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(this.DueDate.HasValue ? this.DueDate.Value.UtcDateTime : default(DateTime?)), TimeZoneInfo.Local);
+                var localDateTime = TimeZoneInfo.ConvertTimeFromUtc(this.DueDate.Value.UtcDateTime, TimeZoneInfo.Local);
                 var displayString = localDateTime.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                 // ToString with this format never returns empty, so the "Due: " prefix is always
                 // added.

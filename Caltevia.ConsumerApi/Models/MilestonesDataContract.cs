@@ -89,13 +89,12 @@ namespace Caltevia.ConsumerApi.Models
         {
             get
             {
-                // Returning early makes the null branch in the conversion below unreachable.
                 if (!this.CompletedDate.HasValue)
                 {
                     return string.Empty;
                 }
                 // UtcDateTime applies the offset. E.g. 10:00+02:00 is read as 08:00 UTC.
-                var localDateTime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(this.CompletedDate.HasValue ? this.CompletedDate.Value.UtcDateTime : default(DateTime?)), TimeZoneInfo.Local);
+                var localDateTime = TimeZoneInfo.ConvertTimeFromUtc(this.CompletedDate.Value.UtcDateTime, TimeZoneInfo.Local);
                 return "Completed: " + localDateTime.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
             }
         }
@@ -108,7 +107,7 @@ namespace Caltevia.ConsumerApi.Models
                 {
                     return string.Empty;
                 }
-                var localDateTime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(this.DueDate.HasValue ? this.DueDate.Value.UtcDateTime : default(DateTime?)), TimeZoneInfo.Local);
+                var localDateTime = TimeZoneInfo.ConvertTimeFromUtc(this.DueDate.Value.UtcDateTime, TimeZoneInfo.Local);
                 var displayString = localDateTime.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                 // The format always yields text, so the prefix is always applied here.
                 return !string.IsNullOrEmpty(displayString) ? "Due: " + displayString : displayString;

@@ -180,12 +180,12 @@ namespace Caltevia.Droid
         {
             DismissProgressDialog();
             refreshLayout.Refreshing = false;
-            if ((int)e.StatusCode == (int)System.Net.HttpStatusCode.OK)
+            if (e.StatusCode == System.Net.HttpStatusCode.OK)
             {
                 TokenAutoRefreshed = false;
                 AddListItems(e.Count);
             }
-            else if ((int)e.StatusCode == (int)System.Net.HttpStatusCode.Unauthorized)
+            else if (e.StatusCode == System.Net.HttpStatusCode.Unauthorized)
             {
                 // Access token has expired, request a new access token using our GetAccessToken api and reload properties
                 if (!TokenAutoRefreshed)
@@ -204,7 +204,7 @@ namespace Caltevia.Droid
             {
                 // On ServiceUnavailable with cached data, the cached list is shown and the error
                 // bar still appears, so the user knows the data may be stale.
-                if ((int)e.StatusCode == (int)System.Net.HttpStatusCode.ServiceUnavailable && ViewModel.IsCachedData) // offline data is available
+                if (e.StatusCode == System.Net.HttpStatusCode.ServiceUnavailable && ViewModel.IsCachedData) // offline data is available
                     AddListItems(e.Count);
                 ShowErrorBar(e.StatusCode, Utility.GetLoadingErrorMessageforStatusCode(e.StatusCode));
 

@@ -346,8 +346,7 @@ namespace Caltevia.Droid
                 Settings.IdentityToken = result.IdentityToken;
                 // The expiry is stored as invariant-culture text so it reads back the same
                 // whatever the device locale.
-                var expiration = result.AccessTokenExpiration.ToString(CultureInfo.InvariantCulture);
-                Settings.AccessTokenExpiration = expiration;
+                Settings.AccessTokenExpiration = result.AccessTokenExpiration.ToString(CultureInfo.InvariantCulture);
                 await CalteviaApplication.SendTokenOnServerAsync();
             }
             catch (UnauthorizedAccessException uae)

@@ -56,9 +56,8 @@ namespace Caltevia.ViewModels
                 try
                 {
                     var data = await BlobCache.UserAccount.GetObject<EducationPageContent>(cacheKey);
-                    EducationPageContent x = data;
                     IsCachedData = true;
-                    EducationDetailCompleted?.Invoke(this, new EducationDetailCompleteEventArgs(HttpStatusCode.ServiceUnavailable, x));
+                    EducationDetailCompleted?.Invoke(this, new EducationDetailCompleteEventArgs(HttpStatusCode.ServiceUnavailable, data));
                     return;
                 }
                 catch (KeyNotFoundException)

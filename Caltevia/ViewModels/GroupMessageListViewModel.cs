@@ -119,10 +119,8 @@ namespace Caltevia.ViewModels
 					var cachedKey = "CalteviaGetChat" + this.projectId.ToString() + groupId.ToString();
 					var cachedChatUserIdKey = "CalteviaChatUserId" + this.projectId.ToString() + groupId.ToString();
 
-					int? chatUserId = await BlobCache.UserAccount.GetObject<int>(cachedChatUserIdKey);
-
 					// If chatUserId not found in cache, throw key not found exception so that results will be loaded from api directly
-					ChatUserId = chatUserId.Value;
+					ChatUserId = await BlobCache.UserAccount.GetObject<int>(cachedChatUserIdKey);
 
 					var chatMessages = await BlobCache.UserAccount.GetObject<ObservableCollection<ChatMessages>>(cachedKey);
 

@@ -206,7 +206,7 @@ namespace Caltevia.ViewModels
                         // When the requested start is on or before the earliest entry the service
                         // reports, no older entries remain, so paging stops.
                         if (DateTime.Compare(startDateForRequest.Value,
-                            Convert.ToDateTime(response.Result.EarliestEntryDate.DateTime)) <= 0)
+                            response.Result.EarliestEntryDate.DateTime) <= 0)
                         {
                             isLastPage = true;
                         }

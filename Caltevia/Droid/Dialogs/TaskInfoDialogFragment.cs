@@ -100,7 +100,7 @@ namespace Caltevia.Droid.Dialogs
             bottomSheetBehaviorParent.PeekHeight = llBottomSheet.Height;
             bottomSheetBehavior.PeekHeight = llBottomSheet.Height;
 
-            ((View)coordinatorLayout.Parent).RequestLayout();
+            parent.RequestLayout();
         }
     }
 }

@@ -68,10 +68,10 @@ namespace Caltevia.Droid.Fragments
         {
             var db = (BottomSheetDialog)dialog;
 
-            var coordinator = (CoordinatorLayout)db.FindViewById<CoordinatorLayout>(Resource.Id.more_menu_detail_coordinator);
+            var coordinator = db.FindViewById<CoordinatorLayout>(Resource.Id.more_menu_detail_coordinator);
             var bottomSheet = db.FindViewById<LinearLayout>(Resource.Id.bottom_sheet);
 
-            var bottomSheetBehavior = (BottomSheetBehavior)BottomSheetBehavior.From(bottomSheet);
+            var bottomSheetBehavior = BottomSheetBehavior.From(bottomSheet);
             bottomSheetBehavior.Hideable = false;
             // Peek height is set to the full sheet height on both the outer and inner sheet so it
             // opens fully expanded; Hideable false keeps it from being dragged away.

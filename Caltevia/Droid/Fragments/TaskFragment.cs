@@ -289,7 +289,7 @@ namespace Caltevia.Droid.Fragments
             // rebuilt after each load.
             listView.RemoveHeaderView(headerView);
 
-            List<TaskInstance> taskInstances = new List<TaskInstance>()
+            TaskInstances = new List<TaskInstance>()
             {
                 new TaskInstance
                 {
@@ -306,8 +306,6 @@ namespace Caltevia.Droid.Fragments
                     ChildFooterExpanded = false
                 }
 			};
-
-            TaskInstances = taskInstances;
 
             if (listView.HeaderViewsCount <= 0)
                 listView.AddHeaderView(headerView);
