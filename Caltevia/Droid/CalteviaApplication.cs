@@ -246,9 +246,9 @@ namespace Caltevia.Droid
                 return;
             }
 
-            // Registers only when the state is 0 and no earlier call has succeeded. A failed call
-            // leaves the flag false, so the next call tries again.
-            if (Settings.PushNotificationState == 0 && !Settings.IsPushNotificationTokenUpdatedOnServer)
+            // Registers only when the state is Enabled and no earlier call has succeeded. A failed
+            // call leaves the flag false, so the next call tries again.
+            if (Settings.PushNotificationState == (int)DataObjects.PushNotificationState.Enabled && !Settings.IsPushNotificationTokenUpdatedOnServer)
             {
                 RegisterPNTokenViewModel registerPNToken = new RegisterPNTokenViewModel(Settings.AccessToken);
 

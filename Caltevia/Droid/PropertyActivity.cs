@@ -50,22 +50,22 @@ namespace Caltevia.Droid
         #region Callbacks for Interface
 
         /// <summary>
-        /// Each tap opens HomeView on a bottom navigation tab: 0 is tasks, 1 is messages and 2 is
-        /// details.
+        /// Each tap opens HomeView on a bottom navigation tab: the row opens the feed, its counts
+        /// the messages or the tasks.
         /// </summary>
         public void PropertyViewClick(int position)
         {
-            OpenHomeView(position, 2);
+            OpenHomeView(position, (int)HomeActivity.TabEnum.HomeTab);
         }
 
         public void MessageViewClick(int position)
         {
-            OpenHomeView(position, 1);
+            OpenHomeView(position, (int)HomeActivity.TabEnum.MessageTab);
         }
 
         public void TaskViewClick(int position)
         {
-            OpenHomeView(position, 0);
+            OpenHomeView(position, (int)HomeActivity.TabEnum.TaskTab);
         }
         #endregion
 

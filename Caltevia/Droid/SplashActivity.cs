@@ -291,17 +291,17 @@ namespace Caltevia.Droid
             }
             else
             {
-                // Index 2 is used for property feed updates and whenever no group is given; index
-                // 1 is used when a message group is known, whose id is stored first for that
-                // screen to read.
+                // The feed tab is used for property feed updates and whenever no group is given;
+                // the message tab is used when a message group is known, whose id is stored first
+                // for that screen to read.
                 if (notificationType == "propertyfeed_update" || groupId == null)
                 {
-                    this.OpenHomePage(2);
+                    this.OpenHomePage((int)Activities.HomeActivity.TabEnum.HomeTab);
                 }
                 else
                 {
                     Settings.MessageGroupId = (int) groupId;
-                    this.OpenHomePage(1);
+                    this.OpenHomePage((int)Activities.HomeActivity.TabEnum.MessageTab);
                 }
             }
         }

@@ -149,10 +149,9 @@ namespace Caltevia.Droid.Fragments
 
                     if (activity != null)
                     {
-                        // Bottom navigation slot 4 is the More button, reselected so it stays
-                        // highlighted while the guide shows.
-                        var btmMenuId = activity.GetMenuItemId(4);
-                        activity.BottomNavigationView.SelectedItemId = btmMenuId;
+                        // The More button is reselected so it stays highlighted while the guide
+                        // shows.
+                        activity.BottomNavigationView.SelectedItemId = activity.GetMenuItemId(HomeActivity.TabEnum.MoreTab);
                     }
                     break;
                 case 2:

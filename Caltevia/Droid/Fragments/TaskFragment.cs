@@ -137,9 +137,8 @@ namespace Caltevia.Droid.Fragments
             MilestoneInstance task = TaskInstances[groupPosition].Tasks[childPosition];
             string taskString = JsonConvert.SerializeObject(task);
 
-            // Status 1 is the one treated as pending, so it shows the due date. Any other status
-            // shows the completed date.
-            string displayDate = task.MilestoneStatusId == 1 ? task.DueDateDisplayString : task.CompletedDateDisplayString;
+            // A pending task shows the due date. Any other status shows the completed date.
+            string displayDate = task.MilestoneStatusId == (int)MilestoneStatusId.Pending ? task.DueDateDisplayString : task.CompletedDateDisplayString;
             OpenTaskInfoDialogView(task.MilestoneDescription, displayDate, task.MileStoneHelpText);
         }
 
@@ -210,7 +209,7 @@ namespace Caltevia.Droid.Fragments
                 SelectedTask = TaskInstances[e.GroupPosition].Tasks[e.ChildPosition];
                 string taskString = JsonConvert.SerializeObject(SelectedTask);
 
-                if (SelectedTask.MilestoneStatusId == 1)
+                if (SelectedTask.MilestoneStatusId == (int)MilestoneStatusId.Pending)
                     OpenTaskIncompleteDialogView(taskString);
                 else
                     OpenTaskCompleteDialogView(taskString);
