@@ -12,7 +12,7 @@ using Xunit;
 namespace Caltevia.Tests
 {
     /// <summary>
-    /// Jobs 3 to 9 on the phone: the home screen's tabs and badges, tasks, messages, feed, chain,
+    /// The home screen on the phone: its tabs and badges, tasks, messages, feed, chain,
     /// guide and the More sheet, with a 403 and offline on a tab.
     /// </summary>
     public class HomeDeviceTests : DeviceTestBase
@@ -241,7 +241,7 @@ namespace Caltevia.Tests
     }
 
     /// <summary>
-    /// Job 9's failing browser round trip: an expired token gives is_success=false.
+    /// The More sheet's failing browser round trip: an expired token gives is_success=false.
     /// </summary>
     public class HomeExpiredTokenDeviceTests : DeviceTestBase
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace Caltevia.Tests
 {
     /// <summary>
-    /// Jobs 1, 2, 10 and 11 on the phone: sign in, the property list, sign out, push notifications.
+    /// On the phone: sign in, the property list, sign out, push notifications.
     /// </summary>
     public class SignInDeviceTests : DeviceTestBase
     {

@@ -11,7 +11,7 @@ using Caltevia.Droid.Adapters;
 using Caltevia.Droid.Helpers;
 using Caltevia.ViewModels;
 using Newtonsoft.Json;
-using CalteviaHome = Caltevia.Droid.Activities.HomeActivity;
+using Caltevia.Droid.Activities;
 
 namespace Caltevia.Droid.Fragments
 {
@@ -22,7 +22,7 @@ namespace Caltevia.Droid.Fragments
     {
         public ConversationListViewModel ViewModel { get; set; }
         private Context context;
-        private CalteviaHome activity;
+        private HomeActivity activity;
         private ListView listView;
         private Android.Support.V4.Widget.SwipeRefreshLayout refreshLayout;
         private MessageGroupListAdapter listAdapter;
@@ -47,7 +47,7 @@ namespace Caltevia.Droid.Fragments
             SetToolbarRightIcon(null);
             var view = inflater.Inflate(Resource.Layout.page_message_group_list, container, false);
             context = Activity;
-            activity = (CalteviaHome)Activity;
+            activity = (HomeActivity)Activity;
             refreshLayout = view.FindViewById<Android.Support.V4.Widget.SwipeRefreshLayout>(Resource.Id.pageMessageGroupRefreshLayout);
             listView = view.FindViewById<ListView>(Resource.Id.pageMessageGroupListView);
             refreshLayout.SetColorSchemeColors(ContextCompat.GetColor(context, Resource.Color.primaryMaterialColor));

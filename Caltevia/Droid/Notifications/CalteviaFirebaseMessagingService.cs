@@ -19,10 +19,10 @@ namespace Caltevia.Droid.Notifications
         const string TAG = "CalteviaFirebaseMessagingService";
         private static readonly Random RandomInstance = new Random();
 
-        public override void OnNewToken(String p0)
+        public override void OnNewToken(String token)
         {
-            base.OnNewToken(p0);
-            Settings.PushNotificationToken = p0;
+            base.OnNewToken(token);
+            Settings.PushNotificationToken = token;
         }
 
         // The badge broadcast is sent before the notification is built, so the badge refreshes
